@@ -651,10 +651,10 @@ namespace DigitalMultimeter
                 if (this.serialPort1.BytesToRead > 0)
                 {
                     // BytesToRead is read once for the size. Read may return fewer bytes than
-                    // that, and the rest of the array stays zero.
+                    // that, so only the bytes it returns go into the ring.
                     byte[] rcv_data = new byte[this.serialPort1.BytesToRead];
-                    this.serialPort1.Read(rcv_data, 0, this.serialPort1.BytesToRead);
-                    for (int i = 0; i < rcv_data.Length; i++)
+                    int rcv_length = this.serialPort1.Read(rcv_data, 0, rcv_data.Length);
+                    for (int i = 0; i < rcv_length; i++)
                     {
                         if (!this.serial_rcv_data_full)
                         {
