@@ -724,7 +724,11 @@ namespace DigitalMultimeter
                 if (saveFileDialog1.ShowDialog() == DialogResult.OK)
                 {
                     //プロジェクト・ファイル保存
-                    my_Correction_File_Save(saveFileDialog1.FileName, false);
+                    if (my_Correction_File_Save(saveFileDialog1.FileName, false) != 0)
+                    {
+                        System.Windows.Forms.MessageBox.Show("校正式保存エラー", "ERROR",
+                            MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    }
                 }
             }
             catch
