@@ -945,8 +945,8 @@ namespace DigitalMultimeter
         #region 設定画面の表示と表示処理
         /// <summary>
         /// Pushes mySettingVal into the controls. A value outside a control's Minimum..Maximum
-        /// throws and ends the method, so later controls keep their old values and the input lock
-        /// stays set.
+        /// throws and ends the method, so later controls keep their old values; the input lock is
+        /// still released.
         /// </summary>
         private void my_setting_val_display_set()
         {
@@ -993,6 +993,7 @@ namespace DigitalMultimeter
             }
             catch
             {
+                this.setting_val_input_disabled = false;
             }
         }
         /// <summary>
