@@ -1207,14 +1207,14 @@ namespace DigitalMultimeter
         }
         /// <summary>
         /// Stopping the log here keeps the CSV from staying open with no data source. Measuring is
-        /// not stopped here, so measure_start_flag and the graph timer keep running until the stop
-        /// button is pressed.
+        /// stopped too, since the stop button is disabled below.
         /// </summary>
         private void btn_serial_close_Click(object sender, EventArgs e)
         {
             if (this.serialPort1.IsOpen)
             {
                 this.serialPort1.Close();
+                btn_measure_stop_Click(sender, e);
 
                 this.btn_serial_open.Enabled = true;
                 this.btn_serial_close.Enabled = false;
