@@ -716,7 +716,6 @@ namespace DigitalMultimeter
 
         private void btn_correction_save_Click(object sender, EventArgs e)
         {
-            var test = new DigitalMultimeter.CorrectionVal();
             try
             {
                 saveFileDialog1.Title = "Save As...";
@@ -738,7 +737,6 @@ namespace DigitalMultimeter
 
         private void btn_correction_read_Click(object sender, EventArgs e)
         {
-            var test = new DigitalMultimeter.CorrectionVal();
             try
             {
                 openFileDialog1.Title = "Open...";
