@@ -153,7 +153,7 @@ namespace DigitalMultimeter
         /// The items latched when measuring starts. GraphUpdateTimer_Tick reads these, not the live
         /// combo boxes, which are disabled during a run.
         /// </summary>
-        private int[] graph_select_index = new int[2];
+        private int[] graph_select_index = new int[GRAPH_CH_NUM];
 
         private const int GRAPH_DATA_BUFF_SIZE = 100;
         private double[,] graph_data = new double[GRAPH_CH_NUM, GRAPH_DATA_BUFF_SIZE];
