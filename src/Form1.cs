@@ -620,10 +620,8 @@ namespace DigitalMultimeter
                     //測定値表示更新
                     if (dt_next >= dt_MeasureVal_next_update)
                     {
-                        double temp;
                         // num_set_cycle is in seconds (0.5 to 10), so 0.5 gives a 500 ms step.
-                        temp = (double)this.num_set_cycle.Value * 1000;
-                        dt_MeasureVal_next_update = dt_MeasureVal_next_update.AddMilliseconds(temp);
+                        dt_MeasureVal_next_update = dt_MeasureVal_next_update.AddMilliseconds((double)this.num_set_cycle.Value * 1000);
                         my_measure_val_display();
                     }
                 }
@@ -913,9 +911,7 @@ namespace DigitalMultimeter
                     {
                         xmlSerializer = new System.Xml.Serialization.XmlSerializer(typeof(SettingVal));
                         fileStream = new System.IO.FileStream(file_name, System.IO.FileMode.Open);
-                        SettingVal temp_system_val = (SettingVal)xmlSerializer.Deserialize(fileStream);
-
-                        mySettingVal = temp_system_val;
+                        mySettingVal = (SettingVal)xmlSerializer.Deserialize(fileStream);
                         ret = 0;
                     }
                     catch
@@ -948,13 +944,11 @@ namespace DigitalMultimeter
         /// </summary>
         private void my_setting_val_display_set()
         {
-            double temp_val = 0;
             try
             {
                 this.setting_val_input_disabled = true;
 
-                temp_val = mySettingVal.measurement_cycle;
-                this.num_set_cycle.Value = (decimal)temp_val;
+                this.num_set_cycle.Value = (decimal)mySettingVal.measurement_cycle;
 
                 //ログ出力周期
                 this.num_log_output_cycle.Value = mySettingVal.log_output_cycle;
@@ -1926,8 +1920,7 @@ namespace DigitalMultimeter
                                     this.log_output_data_counter--;
                                 }
 
-                                double temp = this.log_output_cycle;
-                                dt_log_next_output = dt_log_next_output.AddMilliseconds(temp);
+                                dt_log_next_output = dt_log_next_output.AddMilliseconds(this.log_output_cycle);
                             }
                         }
                         //指定データ取込み終了
