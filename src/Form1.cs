@@ -690,8 +690,8 @@ namespace DigitalMultimeter
                         my_send_work_buff[0] = (byte)'M';
                         my_send_work_buff[1] = (byte)'R';
                         my_send_work_buff[2] = (byte)'E';
-                        my_send_work_buff[3] = (byte)0x0D;
-                        my_send_work_buff[4] = (byte)0x0A;
+                        my_send_work_buff[3] = 0x0D;
+                        my_send_work_buff[4] = 0x0A;
 
                         this.serialPort1.Write(my_send_work_buff, 0, 5);
                     }
